@@ -1,7 +1,7 @@
 namespace AskaPhotoMod.Core;
 
 /// <summary>The lens framing the photo: a 35 mm-equivalent focal length, with aperture and focus distance for depth of field.</summary>
-public readonly record struct PhotoLens(float FocalLength, float Aperture, float FocusDistance)
+public record struct PhotoLens(float FocalLength, float Aperture, float FocusDistance)
 {
     public const float SensorWidth = 36f;
     public const float SensorHeight = 24f;
