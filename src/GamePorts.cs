@@ -328,12 +328,12 @@ internal sealed class GamePorts : ICameraPort, ISubjectsPort, IInputPort, IWorld
             var ws = Weather();
             // On the first force, the debug fields are saved and the storm baselines are set to
             // the current snow and wetness, so the event starts from what is on screen. Later
-            // calls replace the config only when the preset changes. The normal preset gives a
-            // null config.
+            // calls replace the config only when the preset changes. Clear has no weather event, so
+            // it gives a null config.
             if (value is { } forced)
             {
                 var presetChanged = _forcedWeather?.Preset != forced.Preset;
-                var config = presetChanged && forced.Preset is not WeatherPreset.normal
+                var config = presetChanged && forced.Preset is not WeatherPreset.Clear
                     ? WeatherEventConfig(forced.Preset)
                     : null;
                 if (_forcedWeather is null)

@@ -63,6 +63,27 @@ internal static class SeasonTint
 }
 
 /// <summary>
+/// Holds back the game's day-change work while Photo Mode is active, so moving the clock past midnight
+/// counts no day.
+/// </summary>
+[HarmonyPatch(typeof(WeatherSystem), nameof(WeatherSystem._OnNewDay))]
+internal static class DayEventHold
+{
+    /// <summary>Continues past the prefix while Photo Mode is off, and skips the day change while it is on.</summary>
+    [HarmonyPrefix]
+    private static bool Prefix()
+    {
+        if (!GamePorts.PhotoModeActive)
+        {
+            return true;
+        }
+
+        Plugin.Log.LogInfo("Photo Mode is active, so the game's day change was held.");
+        return false;
+    }
+}
+
+/// <summary>
 /// Keeps the game from turning the camera while the camera brain is disabled.
 /// </summary>
 [HarmonyPatch(typeof(InputManager), nameof(InputManager.TurnCamera))]

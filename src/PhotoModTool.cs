@@ -41,6 +41,9 @@ public class PhotoModTool : MonoBehaviour
     /// <summary>Frames to wait after preparing the capture before grabbing.</summary>
     internal const int CaptureSettleFrames = 8;
 
+    /// <summary>Created by IL2CPP through ClassInjector, which hands in the native object.</summary>
+    public PhotoModTool(IntPtr ptr) : base(ptr) { }
+
     /// <summary>True under Photo Mode. Everything below checks it before touching the game.</summary>
     private bool InPhotoMode => _session != null && _session.IsActive;
 

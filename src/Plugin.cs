@@ -110,10 +110,11 @@ public class Plugin : BasePlugin
 
         LocalPlayerTool.Register(Log, "AskaPhotoMod_Tool", Vector3.zero, new Type[] { typeof(PhotoModTool) });
 
-        Harmony.CreateAndPatchAll(typeof(SaveGate), PluginGuid);
-        Harmony.CreateAndPatchAll(typeof(SeasonTint), PluginGuid);
-        Harmony.CreateAndPatchAll(typeof(DayEventHold), PluginGuid);
-        Harmony.CreateAndPatchAll(typeof(TurnCameraGate), PluginGuid);
+        var harmony = new Harmony(PluginGuid);
+        harmony.CreateClassProcessor(typeof(SaveGate)).Patch();
+        harmony.CreateClassProcessor(typeof(SeasonTint)).Patch();
+        harmony.CreateClassProcessor(typeof(DayEventHold)).Patch();
+        harmony.CreateClassProcessor(typeof(TurnCameraGate)).Patch();
 
         Log.LogInfo($"{PluginName} v{PluginVersion} loaded.");
     }

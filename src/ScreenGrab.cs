@@ -43,8 +43,37 @@ internal sealed class ScreenGrab : IFramePort
 
     public AntiAliasing AntiAliasing
     {
-        get => CameraData().antialiasing;
-        set => CameraData().antialiasing = value;
+        // The Core enum lists the camera's own modes in the camera's order.
+        get => (AntiAliasing)CameraData().antialiasing;
+        set => CameraData().antialiasing = (HDAdditionalCameraData.AntialiasingMode)value;
+    }
+
+    /// <summary>
+    /// The finished frame at superSize times the screen, rows from the top, read from the texture's raw
+    /// data; the texture is destroyed afterwards.
+    /// </summary>
+    public Frame Grab(int superSize)
+    {
+        Texture2D texture = ScreenCapture.CaptureScreenshotAsTexture(superSize);
+        try
+        {
+            int width = texture.width;
+            int height = texture.height;
+            int stride = width * 4;
+            byte[] rgba = new byte[stride * height];
+            IntPtr data = texture.GetRawTextureData().Pointer + ArrayHeaderBytes;
+            // The texture's rows run from the bottom up.
+            for (int y = 0; y < height; y++)
+            {
+                System.Runtime.InteropServices.Marshal.Copy(data + (height - 1 - y) * stride, rgba, y * stride, stride);
+            }
+
+            return new Frame(width, height, rgba);
+        }
+        finally
+        {
+            UnityEngine.Object.Destroy(texture);
+        }
     }
 
     /// <summary>

@@ -192,6 +192,8 @@ namespace PhotoMOD
                     Type type = screen.GetType();
                     FieldInfo fieldInfo = GetPrivateField(screen, "_cameraSpecialTargetFOV");
 
+                    // Records the game's own field of view first, as ToggleFov does, so leaving restores it.
+                    if (originalFov == 0) { originalFov = (float)fieldInfo.GetValue(screen); }
                     fieldInfo.SetValue(screen, newFov);
                     isFovCustom = true;
                 }
@@ -229,9 +231,9 @@ namespace PhotoMOD
                     // branches at the end restore or toggle the interface instead.
                     if (TaleWorlds.Core.GameStateManager.Current.ActiveState is MissionState)
                     {
-                        // Re-read every tick so that hiding the interface later saves the opacity
-                        // the player currently has, not a value from load time.
-                        originalShowBannerproperty = TaleWorlds.MountAndBlade.ManagedOptions.GetConfig(TaleWorlds.MountAndBlade.ManagedOptions.ManagedOptionsType.FriendlyTroopsBannerOpacity);
+                        // Re-read every tick while the interface is shown (hidden, it is 0) so that hiding
+                        // the interface later saves the opacity the player currently has, not a value from load time.
+                        if (isUIThere) originalShowBannerproperty = TaleWorlds.MountAndBlade.ManagedOptions.GetConfig(TaleWorlds.MountAndBlade.ManagedOptions.ManagedOptionsType.FriendlyTroopsBannerOpacity);
 
                         # region MainKeys
                         // The key branches form one else-if chain, so at most one action runs per
