@@ -51,8 +51,9 @@ namespace AskaStandIn
     {
         public const float FrameSeconds = 1f / 60f;
 
-        internal static readonly HashSet<KeyCode> Held = new(), HeldBefore = new();
-        private static readonly HashSet<KeyCode> Pressed = new(), Released = new();
+        /// <summary>Keys held this frame, and those that went down this frame.</summary>
+        internal static readonly HashSet<KeyCode> Held = new(), Down = new();
+        private static readonly HashSet<KeyCode> Holding = new(), Pressed = new(), Released = new();
         internal static Vector2 MouseDelta;
         internal static Vector3 MousePosition;
         internal static float WheelThisFrame;
@@ -82,8 +83,13 @@ namespace AskaStandIn
             UnityEngine.Screen.height = height;
         }
 
-        public static void Hold(KeyCode key) => Held.Add(key);
-        public static void Release(KeyCode key) => Held.Remove(key);
+        public static void Hold(KeyCode key) => Holding.Add(key);
+
+        public static void Release(KeyCode key)
+        {
+            Holding.Remove(key);
+            Held.Remove(key);
+        }
 
         /// <summary>Down on the next frame only.</summary>
         public static void Press(KeyCode key) => Pressed.Add(key);
@@ -105,18 +111,22 @@ namespace AskaStandIn
             var wait = TimeSpan.FromSeconds(FrameSeconds) - Clock.Elapsed;
             if (wait > TimeSpan.Zero) Thread.Sleep(wait);
             Clock.Restart();
-            HeldBefore.Clear();
-            HeldBefore.UnionWith(Held);
             foreach (var k in Released) Held.Remove(k);
             Released.Clear();
-            foreach (var k in Pressed.Where(Held.Add)) Released.Add(k);
-            Pressed.Clear();
+            Down.Clear();
+            foreach (var k in Holding.Where(Held.Add)) Down.Add(k);
+            Holding.Clear();
             if (_click is { } c)
             {
                 MousePosition = new Vector3(c.x, UnityEngine.Screen.height - c.y, 0f);
-                Held.Add(KeyCode.Mouse0);
-                Released.Add(KeyCode.Mouse0);
+                Pressed.Add(KeyCode.Mouse0);
             }
+            foreach (var k in Pressed)
+            {
+                Down.Add(k);
+                if (Held.Add(k)) Released.Add(k);
+            }
+            Pressed.Clear();
             Click = _click;
             _click = null;
             WheelThisFrame = _wheel;

@@ -98,6 +98,8 @@ namespace AskaStandIn
             Make<NetworkSession>("NetworkSession", Vector3.zero);
             Make<StorageManager>("StorageManager", Vector3.zero);
             _settled = 0f;
+            Cursor.visible = false;
+            Cursor.lockState = CursorLockMode.Locked;
             Engine.GameFrame = GameFrame;
         }
 

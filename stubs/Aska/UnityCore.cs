@@ -325,7 +325,7 @@ namespace UnityEngine
     public static class Input
     {
         public static bool GetKey(KeyCode key) => Engine.Held.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => Engine.Held.Contains(key) && !Engine.HeldBefore.Contains(key);
+        public static bool GetKeyDown(KeyCode key) => Engine.Down.Contains(key);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static Vector3 mousePosition => Engine.MousePosition;
         public static Vector2 mouseScrollDelta => new(0f, Engine.WheelThisFrame);

@@ -64,7 +64,14 @@ namespace UnityEngine
 
         public static void Label(Rect position, GUIContent content, GUIStyle style) => Record("label", position, content.text, style);
 
-        public static void DrawTexture(Rect position, Texture image) => Record("texture", position, color.ToString(), null);
+        /// <summary>Recorded with the texture's first pixel as tinted by GUI.color.</summary>
+        public static void DrawTexture(Rect position, Texture image)
+        {
+            var c = color;
+            if (image is Texture2D t && t.GetRawTextureData() is { } d)
+                c = new Color(c.r * d[0] / 255f, c.g * d[1] / 255f, c.b * d[2] / 255f, c.a * d[3] / 255f);
+            Record("texture", position, c.ToString(), null);
+        }
 
         /// <summary>A click on the track takes the value at the clicked point and sets changed.</summary>
         public static float HorizontalSlider(Rect position, float value, float leftValue, float rightValue, GUIStyle slider, GUIStyle thumb)
