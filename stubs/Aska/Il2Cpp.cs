@@ -52,8 +52,6 @@ namespace Il2CppInterop.Runtime.InteropTypes
         /// <summary>The object as T when its real class is a T, else null.</summary>
         public T? TryCast<T>() where T : Il2CppObjectBase => Real as T;
 
-        public T Cast<T>() where T : Il2CppObjectBase => TryCast<T>() ?? throw new InvalidCastException(Real.GetType().Name + " is no " + typeof(T).Name);
-
         protected IntPtr FieldAddress(string name) => Pointer + (int)Runtime.IL2CPP.ClassOf(Real.GetType()).Offsets[name];
     }
 }
@@ -157,11 +155,6 @@ namespace Il2CppInterop.Runtime.InteropTypes.Arrays
         public int Length => (int)Marshal.ReadIntPtr(Pointer, 3 * IntPtr.Size);
 
         public abstract T this[int index] { get; set; }
-
-        public IEnumerator<T> GetEnumerator()
-        {
-            for (int i = 0; i < Length; i++) yield return this[i];
-        }
     }
 
     public sealed class Il2CppStructArray<T> : Il2CppArrayBase<T> where T : unmanaged
