@@ -19,6 +19,8 @@ namespace AskaStandIn
         {
             var real = (UnityEngine.Object)obj.TryCast<UnityEngine.Object>()!;
             if (real.Destroyed) return;
+            // A GameObject is marked first, so destroying its own Transform does not come back to it.
+            real.Destroyed = real is GameObject;
             if (real is GameObject g)
             {
                 foreach (var t in g.transform.Children.ToList()) Destroy(t.gameObject);
