@@ -96,8 +96,8 @@ namespace SSSGame
     {
         internal Il2CppSystem.Collections.Generic.List<Villager> Villagers
         {
-            get => (Il2CppSystem.Collections.Generic.List<Villager>)Il2CppObjectBase.Find(System.Runtime.InteropServices.Marshal.ReadIntPtr(FieldAddress("_villagers")))!;
-            set => System.Runtime.InteropServices.Marshal.WriteIntPtr(FieldAddress("_villagers"), value.Pointer);
+            get => ObjectField<Il2CppSystem.Collections.Generic.List<Villager>>("_villagers");
+            set => SetObjectField("_villagers", value);
         }
     }
 
@@ -106,8 +106,8 @@ namespace SSSGame
     {
         internal Il2CppSystem.Collections.Generic.List<Creature> Active
         {
-            get => (Il2CppSystem.Collections.Generic.List<Creature>)Il2CppObjectBase.Find(System.Runtime.InteropServices.Marshal.ReadIntPtr(FieldAddress("_activeCreatures")))!;
-            set => System.Runtime.InteropServices.Marshal.WriteIntPtr(FieldAddress("_activeCreatures"), value.Pointer);
+            get => ObjectField<Il2CppSystem.Collections.Generic.List<Creature>>("_activeCreatures");
+            set => SetObjectField("_activeCreatures", value);
         }
     }
 

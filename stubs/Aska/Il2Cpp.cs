@@ -53,6 +53,11 @@ namespace Il2CppInterop.Runtime.InteropTypes
         public T? TryCast<T>() where T : Il2CppObjectBase => Real as T;
 
         protected IntPtr FieldAddress(string name) => Pointer + (int)Runtime.IL2CPP.ClassOf(Real.GetType()).Offsets[name];
+
+        /// <summary>The object a native field points to.</summary>
+        protected T ObjectField<T>(string name) where T : Il2CppObjectBase => (T)Find(Marshal.ReadIntPtr(FieldAddress(name)))!;
+
+        protected void SetObjectField(string name, Il2CppObjectBase value) => Marshal.WriteIntPtr(FieldAddress(name), value.Pointer);
     }
 }
 

@@ -64,9 +64,9 @@ namespace AskaStandIn
             input.brain = input.Camera.gameObject.AddComponent<Cinemachine.CinemachineBrain>();
 
             var fog = new VolumeProfile { name = "Sky and Fog" };
-            fog.Add<Fog>().meanFreePath.Override(400f);
-            fog.components[0].Parameters().First(p => p.Name == "enabled").Parameter.overrideState = true;
-            ((Fog)fog.components[0]).enabled.value = true;
+            var gameFog = fog.Add<Fog>();
+            gameFog.enabled.Override(true);
+            gameFog.meanFreePath.Override(400f);
             var volume = Make<Volume>("Sky and Fog Volume", Vector3.zero);
             (volume.isGlobal, volume.weight, volume.sharedProfile) = (true, 1f, fog);
 
