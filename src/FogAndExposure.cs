@@ -34,7 +34,7 @@ internal sealed class FogAndExposure
     public void SetExposure(float stops, Camera camera)
     {
         Exposure = stops;
-        ModVolume.Exposure.compensation.Override(stops);
+        ModVolume.Exposure.compensation.value = stops;
         ModVolume.Exposure.compensation.overrideState = stops != 0f;
         UpdateExposure();
     }
@@ -46,7 +46,7 @@ internal sealed class FogAndExposure
         set
         {
             _instantExposure = value;
-            ModVolume.Exposure.adaptationMode.Override(AdaptationMode.Fixed);
+            ModVolume.Exposure.adaptationMode.value = AdaptationMode.Fixed;
             ModVolume.Exposure.adaptationMode.overrideState = value;
             UpdateExposure();
         }

@@ -19,8 +19,8 @@ namespace AskaStandIn
         {
             var real = (UnityEngine.Object)obj.TryCast<UnityEngine.Object>()!;
             if (real.Destroyed) return;
-            // A GameObject is marked first, so destroying its own Transform does not come back to it.
-            real.Destroyed = real is GameObject;
+            // Marked first, so a cascade that comes back to it (a GameObject's own Transform) stops here.
+            real.Destroyed = true;
             if (real is GameObject g)
             {
                 foreach (var t in g.transform.Children.ToList()) Destroy(t.gameObject);
@@ -31,7 +31,6 @@ namespace AskaStandIn
                 Destroy(t.gameObject);
             }
             if (real is MonoBehaviour b) b.Send("OnDestroy");
-            real.Destroyed = true;
             Objects.Remove(real);
         }
 

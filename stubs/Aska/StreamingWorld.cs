@@ -58,9 +58,9 @@ namespace AskaStandIn
 
             var input = Make<InputManager>("InputManager", Vector3.zero);
             input.Camera = Make<Camera>("Main Camera", new Vector3(0f, 2f, -6f));
-            input.Camera.gameObject.AddComponent<HDAdditionalCameraData>().antialiasing = HDAdditionalCameraData.AntialiasingMode.SubpixelMorphologicalAntiAliasing;
-            input.Camera.GetComponent<HDAdditionalCameraData>()!.allowDynamicResolution = true;
-            input.Camera.GetComponent<HDAdditionalCameraData>()!.allowDeepLearningSuperSampling = true;
+            var data = input.Camera.gameObject.AddComponent<HDAdditionalCameraData>();
+            data.antialiasing = HDAdditionalCameraData.AntialiasingMode.SubpixelMorphologicalAntiAliasing;
+            (data.allowDynamicResolution, data.allowDeepLearningSuperSampling) = (true, true);
             input.brain = input.Camera.gameObject.AddComponent<Cinemachine.CinemachineBrain>();
 
             var fog = new VolumeProfile { name = "Sky and Fog" };
