@@ -116,6 +116,7 @@ public sealed class PluginTests : IDisposable
         // The physical lens starts at the game's own view.
         Assert.True(Cam.usePhysicalProperties);
         Assert.Equal(60f, Cam.fieldOfView, 2);
+        Assert.Equal(HDAdditionalCameraData.AntialiasingMode.TemporalAntialiasing, Cam.GetComponent<HDAdditionalCameraData>()!.antialiasing);
         Assert.True(Shows("Presets") && Shows("Exit (F3)") && Shows("Capture (Space)"));
         Assert.Equal(1, Count("Photo Mode entered in Full Pause"));
     }
@@ -196,6 +197,11 @@ public sealed class PluginTests : IDisposable
         Run("click 640 150; frame");
         Assert.Equal(11.8f, Cam.focusDistance, 2);
         Assert.True(Shows(Nothing));
+        // Hidden villagers are passed over: the same click lands on the ground behind the villager.
+        Tab("Scene");
+        Click(Control("Hide villagers"));
+        Run("click 745.7 418.1; frame");
+        Assert.Equal(21.46f, Cam.focusDistance, 2);
     }
 
     [Fact]
@@ -324,6 +330,9 @@ public sealed class PluginTests : IDisposable
 
         Click(Control("Weather"));
         Assert.Equal(("Clear", true, null), (Control("Weather").Text, Weather.debugWeatherEvent, Weather.debugWeatherCondition));
+        // Clear forces an event with no config, which holds the snow set under it.
+        Click(Control("Ground snow"), 0.4f);
+        Assert.Equal(0.4f, Weather.Snow, 3);
         Click(Control("Weather"));
         Click(Control("Strength"), 0.5f);
         Assert.Equal(("Overcast", "WeatherEvent_Overcast", 0.25f),

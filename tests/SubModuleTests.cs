@@ -67,7 +67,8 @@ public sealed class SubModuleTests : IDisposable
 
         var none = Run(Start(null), Defaults);
         Assert.Equal("True True True 181 1.5 True 0.3", Pick(none[0], "ghost paused ui fov speed slowmo factor"));
-        Assert.Equal(none, Run(Start(Shipped), Defaults));
+        // The shipped file keeps every default but the field-of-view toggle, which has a key of its own.
+        Assert.Equal(Run(Start("toggleFovKey=76"), Defaults), Run(Start(Shipped), Defaults));
     }
 
     [Theory]
@@ -120,11 +121,11 @@ public sealed class SubModuleTests : IDisposable
     [Fact]
     public void B6_FieldOfView_ToggleIncreaseDecrease()
     {
-        var s = Run(Start("toggleFovKey=67"),
-            "press 67;tick;state;press F10;tick;press 67;tick;state;press 67;tick;state;" +
-            "press NumpadPlus;tick;state;press NumpadMinus;tick;press NumpadMinus;tick;state;press 67;tick;state");
+        var s = Run(Start(Shipped),
+            "press 76;tick;state;press F10;tick;press 76;tick;state;press 76;tick;state;" +
+            "press NumpadPlus;tick;state;press NumpadMinus;tick;press NumpadMinus;tick;state;press 76;tick;state");
         Assert.Equal("65 180 65 181 179 65", string.Join(" ", s.Select(line => Pick(line, "fov"))));
-        Assert.Equal("180", Pick(Run(Start("toggleFovKey=67\nallowFovThirdPerson=1"), "press 67;tick;state")[0], "fov"));
+        Assert.Equal("180", Pick(Run(Start(Shipped + "\nallowFovThirdPerson=1"), "press 76;tick;state")[0], "fov"));
     }
 
     [Fact]

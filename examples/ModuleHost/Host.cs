@@ -1,5 +1,5 @@
-// Does the TaleWorlds game host's part for a submodule, driven by a script (shared/DESIGN.md,
-// "Submodule host script"): dotnet run --project examples/ModuleHost -- MODULE_FOLDER SCRIPT
+// Does the TaleWorlds game host's part for a submodule, driven by a script (README.md,
+// "The PhotoMOD submodule through its example host"): dotnet run --project examples/ModuleHost -- MODULE_FOLDER SCRIPT
 using System.Globalization;
 using System.Runtime.Loader;
 using System.Xml.Linq;

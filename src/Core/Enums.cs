@@ -79,6 +79,6 @@ public enum AntiAliasing
 {
     None,
     Fxaa,
-    Smaa,
     Taa,
+    Smaa,
 }

@@ -60,7 +60,7 @@ namespace SSSGame
         public Character(IntPtr pointer) : base(pointer) { }
     }
 
-    public class Villager : MonoBehaviour
+    public class Villager : Character
     {
         public Villager() { }
         public Villager(IntPtr pointer) : base(pointer) { }
@@ -245,15 +245,15 @@ namespace SSSGame.Weather
             if (nextDay) _OnNewDay();
         }
 
-        /// <summary>Applies the weather at once: a forced event brings its snow and wetness by its progress.</summary>
+        /// <summary>Applies the weather at once: a forced event brings its snow and wetness by its progress; one with no config holds the baselines.</summary>
         public void ForceRefresh()
         {
             var e = debugWeatherEvent ? debugWeatherCondition : null;
-            if (e != null)
+            if (debugWeatherEvent)
             {
-                float peak = 1f - Math.Abs(1f - 2f * weatherConditionProgressDebug);
-                Snow = debugSnowBeforeStorm + (e.snow - debugSnowBeforeStorm) * peak;
-                Wetness = debugWetnessBeforeStorm + (e.wetness - debugWetnessBeforeStorm) * peak;
+                float peak = e == null ? 0f : 1f - Math.Abs(1f - 2f * weatherConditionProgressDebug);
+                Snow = debugSnowBeforeStorm + ((e?.snow ?? 0f) - debugSnowBeforeStorm) * peak;
+                Wetness = debugWetnessBeforeStorm + ((e?.wetness ?? 0f) - debugWetnessBeforeStorm) * peak;
             }
             vfxRainstorm!.enabled = e?.rain == true;
             vfxSnowstorm!.enabled = e?.snowfall == true;

@@ -144,7 +144,7 @@ namespace UnityEngine.Rendering.HighDefinition
 
     public sealed class HDAdditionalCameraData : MonoBehaviour
     {
-        public enum AntialiasingMode { None, FastApproximateAntialiasing, SubpixelMorphologicalAntiAliasing, TemporalAntialiasing }
+        public enum AntialiasingMode { None, FastApproximateAntialiasing, TemporalAntialiasing, SubpixelMorphologicalAntiAliasing }
 
         public bool allowDynamicResolution;
         public bool allowDeepLearningSuperSampling;

@@ -147,9 +147,9 @@ namespace AskaStandIn
 
         private static string F(FormattableString s) => FormattableString.Invariant(s);
 
-        private static string Enabled<T>() where T : Component
+        private static string Enabled<T>(Func<T, bool>? which = null) where T : Component
         {
-            var renderers = Object.FindObjectsOfType<T>(true).SelectMany(s => s.GetComponentsInChildren<Renderer>(true)).ToList();
+            var renderers = Object.FindObjectsOfType<T>(true).Where(which ?? (_ => true)).SelectMany(s => s.GetComponentsInChildren<Renderer>(true)).ToList();
             return F($"{renderers.Count(r => r.enabled)} of {renderers.Count}");
         }
 
@@ -183,7 +183,7 @@ namespace AskaStandIn
             text.AppendLine(F($"weather: {weather}; snow {w.Snow:0.##}, wetness {w.Wetness:0.##}; rain {Vfx(w.vfxRainstorm!)}, snowfall {Vfx(w.vfxSnowstorm!)}"));
             text.AppendLine($"season: {w.CurrentSuperSeason?.config?.name ?? "none"}");
             text.AppendLine($"HUD {(input.HideAllUI ? "hidden" : "shown")}; input contexts: {string.Join(", ", input.Contexts.Select(x => x.name + " " + x.priority))}; cursor {(Cursor.visible ? "visible" : "hidden")}, {Cursor.lockState}");
-            text.AppendLine($"renderers enabled: player {Enabled<Character>()}, villagers {Enabled<Villager>()}, creatures {Enabled<Creature>()}");
+            text.AppendLine($"renderers enabled: player {Enabled<Character>(c => c is not Villager)}, villagers {Enabled<Villager>()}, creatures {Enabled<Creature>()}");
             return text.ToString();
         }
 
