@@ -249,12 +249,13 @@ namespace SSSGame.Weather
         public void ForceRefresh()
         {
             var e = debugWeatherEvent ? debugWeatherCondition : null;
-            if (debugWeatherEvent)
+            if (e != null)
             {
-                float peak = e == null ? 0f : 1f - Math.Abs(1f - 2f * weatherConditionProgressDebug);
-                Snow = debugSnowBeforeStorm + ((e?.snow ?? 0f) - debugSnowBeforeStorm) * peak;
-                Wetness = debugWetnessBeforeStorm + ((e?.wetness ?? 0f) - debugWetnessBeforeStorm) * peak;
+                float peak = 1f - Math.Abs(1f - 2f * weatherConditionProgressDebug);
+                Snow = debugSnowBeforeStorm + (e.snow - debugSnowBeforeStorm) * peak;
+                Wetness = debugWetnessBeforeStorm + (e.wetness - debugWetnessBeforeStorm) * peak;
             }
+            else if (debugWeatherEvent) (Snow, Wetness) = (debugSnowBeforeStorm, debugWetnessBeforeStorm);
             vfxRainstorm!.enabled = e?.rain == true;
             vfxSnowstorm!.enabled = e?.snowfall == true;
         }
