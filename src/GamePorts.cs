@@ -153,7 +153,8 @@ internal sealed class GamePorts : ICameraPort, ISubjectsPort, IInputPort, IWorld
     {
         // One mesh is reused for every bake instead of allocating one per renderer.
         _baked ??= new Mesh();
-        skin.BakeMesh(_baked, useScale: true);
+        // Baked without scale, since the local-to-world matrix below applies it.
+        skin.BakeMesh(_baked, useScale: false);
         var toWorld = skin.transform.localToWorldMatrix;
         _pickVertices.Clear();
         foreach (var v in _baked.vertices)
@@ -357,7 +358,7 @@ internal sealed class GamePorts : ICameraPort, ISubjectsPort, IInputPort, IWorld
             else if (_forcedWeather is not null)
             {
                 // Snow and wetness are restored from the baselines before those baselines are
-                // overwritten below. Snow set while forced ends up here.
+                // overwritten below. Snow and wetness set while forced end up here.
                 ws.Snow = ws.debugSnowBeforeStorm;
                 ws.Wetness = ws.debugWetnessBeforeStorm;
                 ws.debugWeatherEvent = _debugEventBeforeForce;
@@ -438,7 +439,14 @@ internal sealed class GamePorts : ICameraPort, ISubjectsPort, IInputPort, IWorld
     public float Wetness
     {
         get => Weather().Wetness;
-        set => Weather().Wetness = value;
+        set
+        {
+            var ws = Weather();
+            // As with snow, a value set while weather is forced goes into the storm baseline.
+            if (_forcedWeather is not null) { ws.debugWetnessBeforeStorm = value; ws.ForceRefresh(); return; }
+            ws.Wetness = value;
+            MustUpdateWeather(ws);
+        }
     }
 
     private Season? _seasonPreset;

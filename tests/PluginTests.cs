@@ -197,6 +197,10 @@ public sealed class PluginTests : IDisposable
         Run("click 640 150; frame");
         Assert.Equal(11.8f, Cam.focusDistance, 2);
         Assert.True(Shows(Nothing));
+        // Twice its size, the villager's front stands 0.2 m nearer.
+        Object.FindObjectsOfType<Villager>(false).First(v => v.gameObject.name == "Villager 1").transform.localScale = new Vector3(2f, 2f, 2f);
+        Run("click 745.7 418.1; frame");
+        Assert.Equal(11.6f, Cam.focusDistance, 2);
         // Hidden villagers are passed over: the same click lands on the ground behind the villager.
         Tab("Scene");
         Click(Control("Hide villagers"));

@@ -67,8 +67,8 @@ public sealed class SubModuleTests : IDisposable
 
         var none = Run(Start(null), Defaults);
         Assert.Equal("True True True 181 1.5 True 0.3", Pick(none[0], "ghost paused ui fov speed slowmo factor"));
-        // The shipped file keeps every default but the field-of-view toggle, which has a key of its own.
-        Assert.Equal(Run(Start("toggleFovKey=76"), Defaults), Run(Start(Shipped), Defaults));
+        // The shipped file keeps every default.
+        Assert.Equal(none, Run(Start(Shipped), Defaults));
     }
 
     [Theory]
@@ -126,6 +126,8 @@ public sealed class SubModuleTests : IDisposable
             "press NumpadPlus;tick;state;press NumpadMinus;tick;press NumpadMinus;tick;state;press 76;tick;state");
         Assert.Equal("65 180 65 181 179 65", string.Join(" ", s.Select(line => Pick(line, "fov"))));
         Assert.Equal("180", Pick(Run(Start(Shipped + "\nallowFovThirdPerson=1"), "press 76;tick;state")[0], "fov"));
+        // With no config file the toggle has its own key as well, apart from photo mode's.
+        Assert.Equal("True 180", Pick(Run(Start(null), "press F10;tick;press Numpad5;tick;state")[0], "ghost fov"));
     }
 
     [Fact]

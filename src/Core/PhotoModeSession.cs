@@ -332,8 +332,8 @@ public sealed class PhotoModeSession
 
     public void SetTimeOfDay(float hours)
     {
-        // Wraps a full day, so 25 hours becomes 1.
-        hours %= 24f;
+        // Wraps a full day, so 25 hours becomes 1 and -1 becomes 23.
+        hours = (hours % 24f + 24f) % 24f;
 
         // Restored on leave, the same as every other world control here.
         RecordSceneControl("time of day", () => _world.TimeOfDay, v => _world.TimeOfDay = v);

@@ -24,7 +24,7 @@ namespace PhotoMOD
         private bool uiOutOfPhoto;
         private int toggleUIKey = (int)InputKey.F11;
         private int toggleBannersKey = -1;
-        private int toggleFovKey = (int)InputKey.F10;
+        private int toggleFovKey = (int)InputKey.Numpad5;
         private int decFovKey = (int)InputKey.NumpadMinus;
         private int incFovKey = (int)InputKey.NumpadPlus;
 

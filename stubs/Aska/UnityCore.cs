@@ -32,6 +32,7 @@ namespace UnityEngine
         public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
         public static Vector3 operator *(Vector3 a, float d) => new(a.x * d, a.y * d, a.z * d);
         public static Vector3 operator /(Vector3 a, float d) => new(a.x / d, a.y / d, a.z / d);
+        public static Vector3 Scale(Vector3 a, Vector3 b) => From(N(a) * N(b));
         internal static Num.Vector3 N(Vector3 v) => new(v.x, v.y, v.z);
         internal static Vector3 From(Num.Vector3 v) => new(v.X, v.Y, v.Z);
         public override string ToString() => FormattableString.Invariant($"({x:0.##}, {y:0.##}, {z:0.##})");
@@ -218,6 +219,7 @@ namespace UnityEngine
         internal readonly List<Transform> Children = new();
         private Vector3 _localPosition;
         private Quaternion _localRotation = Quaternion.identity;
+        private Vector3 _localScale = new(1f, 1f, 1f);
 
         public Transform() { }
         public Transform(IntPtr pointer) : base(pointer) { }
@@ -225,11 +227,14 @@ namespace UnityEngine
         private Transform T => (Transform)Real;
         public Transform? parent => T._parent;
         public Vector3 localPosition { get => T._localPosition; set => T._localPosition = value; }
+        public Vector3 localScale { get => T._localScale; set => T._localScale = value; }
+        public Vector3 lossyScale => parent == null ? localScale : Vector3.Scale(parent.lossyScale, localScale);
 
         public Vector3 position
         {
-            get => parent == null ? localPosition : parent.position + parent.rotation * localPosition;
-            set => localPosition = parent == null ? value : Quaternion.Inverse(parent.rotation) * (value - parent.position);
+            get => parent == null ? localPosition : parent.position + parent.rotation * Vector3.Scale(parent.lossyScale, localPosition);
+            set => localPosition = parent == null ? value
+                : Vector3.From(Vector3.N(Quaternion.Inverse(parent.rotation) * (value - parent.position)) / Vector3.N(parent.lossyScale));
         }
 
         public Quaternion rotation
@@ -238,7 +243,7 @@ namespace UnityEngine
             set => T._localRotation = parent == null ? value : Quaternion.Inverse(parent.rotation) * value;
         }
 
-        public Matrix4x4 localToWorldMatrix => Matrix4x4.TRS(position, rotation, new Vector3(1f, 1f, 1f));
+        public Matrix4x4 localToWorldMatrix => Matrix4x4.TRS(position, rotation, lossyScale);
 
         public void SetPositionAndRotation(Vector3 p, Quaternion r)
         {

@@ -168,7 +168,7 @@ namespace UnityEngine
     {
         private Vector3 _size = new(1f, 1f, 1f);
         public Vector3 size { get => ((BoxCollider)Real)._size; set => ((BoxCollider)Real)._size = value; }
-        public override Bounds bounds => new(transform.position, size);
+        public override Bounds bounds => new(transform.position, Vector3.Scale(size, transform.lossyScale));
     }
 
     public static class Physics
@@ -262,10 +262,10 @@ namespace UnityEngine
         public SkinnedMeshRenderer() { }
         public SkinnedMeshRenderer(IntPtr pointer) : base(pointer) { }
 
-        /// <summary>The body's box at its current pose, in the renderer's own space.</summary>
+        /// <summary>The body's box at its current pose, in the renderer's own space, scaled as in the world when useScale is set.</summary>
         public void BakeMesh(Mesh mesh, bool useScale)
         {
-            mesh.vertices = Corners();
+            mesh.vertices = useScale ? Corners().Select(c => Vector3.Scale(c, transform.lossyScale)).ToArray() : Corners();
             // Two triangles a face, corners numbered x*4 + y*2 + z.
             mesh.triangles = new[] { 0, 1, 3, 0, 3, 2, 4, 6, 7, 4, 7, 5, 0, 4, 5, 0, 5, 1, 2, 3, 7, 2, 7, 6, 0, 2, 6, 0, 6, 4, 1, 5, 7, 1, 7, 3 };
         }

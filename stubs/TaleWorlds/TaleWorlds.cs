@@ -67,7 +67,7 @@ namespace TaleWorlds.InputSystem
     /// <summary>Keyboard scan codes, set 1.</summary>
     public enum InputKey
     {
-        Q = 16, F10 = 68, Numpad7 = 71, Numpad8 = 72, Numpad9 = 73, NumpadMinus = 74, NumpadPlus = 78,
+        Q = 16, F10 = 68, Numpad7 = 71, Numpad8 = 72, Numpad9 = 73, NumpadMinus = 74, Numpad5 = 76, NumpadPlus = 78,
         Numpad1 = 79, Numpad2 = 80, Numpad3 = 81, F11 = 87,
     }
 
