@@ -232,9 +232,8 @@ namespace UnityEngine
 
         public Vector3 position
         {
-            get => parent == null ? localPosition : parent.position + parent.rotation * Vector3.Scale(parent.lossyScale, localPosition);
-            set => localPosition = parent == null ? value
-                : Vector3.From(Vector3.N(Quaternion.Inverse(parent.rotation) * (value - parent.position)) / Vector3.N(parent.lossyScale));
+            get => parent == null ? localPosition : parent.localToWorldMatrix.MultiplyPoint3x4(localPosition);
+            set => localPosition = parent == null ? value : parent.localToWorldMatrix.inverse.MultiplyPoint3x4(value);
         }
 
         public Quaternion rotation
