@@ -187,7 +187,7 @@ internal sealed class GamePorts : ICameraPort, ISubjectsPort, IInputPort, IWorld
         var length = delta.magnitude;
         if (length == 0) return null;
         var d = delta / length;
-        const float r = 0.3f;
+        const float r = FreeFlyCamera.SphereRadius;
         // A sphere cast misses colliders it starts inside, so an overlapping start falls back to a
         // thin ray.
         if (UnityEngine.Physics.CheckSphere(o, r, CollisionMask, QueryTriggerInteraction.Ignore))
@@ -379,7 +379,7 @@ internal sealed class GamePorts : ICameraPort, ISubjectsPort, IInputPort, IWorld
     /// <summary>
     /// Settling runs two frames after a weather or season change.
     /// </summary>
-    private void RequestPrecipitationSettle() => _settleFrame = Time.frameCount + 2;
+    private void RequestPrecipitationSettle() => _settleFrame = Time.frameCount + SettleDelayFrames;
 
     public void StepPrecipitation()
     {

@@ -15,7 +15,7 @@ internal sealed class PhotoFolder : IOutputPort
     private static readonly Encoding Utf8NoBom = new UTF8Encoding(false);
 
     internal static readonly string SteamTooLarge =
-        $"Steam does not keep photos wider than {2}x the screen";
+        $"Steam does not keep photos wider than {(int)PhotoModeSession.LargestForSteam}x the screen";
 
     public string Path { get; set; } = string.Empty;
 

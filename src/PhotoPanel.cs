@@ -161,7 +161,10 @@ namespace AskaPhotoMod
         /// The volumetric-fog slider's span past the game's 0–1: the slider's second half
         /// doubles the fog step by step up to 16x (<see cref="FogDoublings"/> of log2 16).
         /// </summary>
-        private static readonly float FogDoublings = Mathf.Log(16f, 2f);
+        private static readonly float FogDoublings = Mathf.Log(MaxFog, 2f);
+
+        /// <summary>The most fog the slider sets, as a multiple of the game's own.</summary>
+        private const float MaxFog = 16f;
 
         private readonly GUIContent[] _tabs = new GUIContent[TabKeys.Length];
         private static readonly CaptureSize[] Sizes =
@@ -688,7 +691,7 @@ namespace AskaPhotoMod
             // Past the middle each step doubles the fog, rounded to 0.1 and capped at 16. Position
             // 1.5 gives 2^(0.5*4) = 4.0, position 1.06 gives 2^0.24 ≈ 1.18, which rounds to 1.2,
             // and position 2 gives 16.
-            return Mathf.Min(Margin, Mathf.Round(Mathf.Pow(2f, (position - 1f) * FogDoublings) * 10f) / 10f);
+            return Mathf.Min(MaxFog, Mathf.Round(Mathf.Pow(2f, (position - 1f) * FogDoublings) * 10f) / 10f);
         }
 
         /// <summary>
@@ -898,7 +901,7 @@ namespace AskaPhotoMod
             // constant.
             var lens = session.Lens;
             if (LogSlider(top, 0f, _focalLengthLabel, _focalLength, lens.FocalLength,
-                8f, 200f, out float focalLength))
+                PhotoLens.MinFocalLength, PhotoLens.MaxFocalLength, out float focalLength))
             {
                 session.SetFocalLength(Mathf.Round(focalLength));
             }
@@ -907,17 +910,17 @@ namespace AskaPhotoMod
             {
                 // Logs are passed so the disabled thumb sits where LogSlider would place it.
                 LockedRow(top, 1f, _apertureLabel,
-                    Mathf.Log(lens.Aperture), Mathf.Log(1.4f), Mathf.Log(22f),
+                    Mathf.Log(lens.Aperture), Mathf.Log(PhotoLens.MinAperture), Mathf.Log(PhotoLens.MaxAperture),
                     _setByTiltShift);
             }
             else if (LogSlider(top, 1f, _apertureLabel,
                 session.DepthOfField ? _aperture : _apertureOff, lens.Aperture,
-                1.4f, 22f, out float aperture))
+                PhotoLens.MinAperture, PhotoLens.MaxAperture, out float aperture))
             {
                 session.SetAperture(Mathf.Round(aperture * 10f) / 10f);
             }
             if (LogSlider(top, 2f, _focusDistanceLabel, _focusDistance, lens.FocusDistance,
-                0.1f, 1000f, out float focusDistance))
+                PhotoLens.MinFocusDistance, PhotoLens.MaxFocusDistance, out float focusDistance))
             {
                 session.SetFocusDistance(RoundFocusDistance(focusDistance));
             }

@@ -80,7 +80,7 @@ internal sealed class PhysicalLensRig
     /// </summary>
     public void Apply(RenderedLens lens)
     {
-        _camera.sensorSize = new UnityEngine.Vector2(36f, 24f) * lens.SensorScale;
+        _camera.sensorSize = new UnityEngine.Vector2(PhotoLens.SensorWidth, PhotoLens.SensorHeight) * lens.SensorScale;
         _camera.focalLength = lens.FocalLength * lens.SensorScale;
         _camera.aperture = lens.Aperture;
         _camera.focusDistance = lens.FocusDistance;

@@ -161,8 +161,8 @@ public sealed class PhotoModeSession
         // Returns false both when the pause is off and when the time scale is still zero, so the
         // pause is only re-asserted after the game has written it back. The result is true only
         // for the first re-assertion in a visit.
-        if (!FullPause || _world.TimeScale == 0f) { return false; }
-        _world.TimeScale = 0f;
+        if (!FullPause || _world.TimeScale == FullPauseTimeScale) { return false; }
+        _world.TimeScale = FullPauseTimeScale;
         _world.SimulationPaused = true;
         bool firstThisVisit = !_fullPauseHeldThisVisit;
         _fullPauseHeldThisVisit = true;
@@ -257,7 +257,7 @@ public sealed class PhotoModeSession
         // share (0.2), 50 mm and 10 m: 13.44 × 10000 / (2500 + 672) ≈ 42. At a share of 0.1 it is
         // ≈ 23.7. A share of zero gives zero, but the scale is only used while the share is above
         // zero.
-        double aperture = TiltShiftBlur * TiltShiftAperture * 24f;
+        double aperture = TiltShiftBlur * TiltShiftAperture * PhotoLens.SensorHeight;
         double focalLength = Lens.FocalLength;
         double focusDistance = Lens.FocusDistance * 1000d;
         return (float)(aperture * focusDistance
@@ -648,8 +648,8 @@ public sealed class PhotoModeSession
             .Append(" mm (vertical field of view ")
             .Append(Number(Lens.FieldOfView, "0.0"))
             .Append(" degrees on a ")
-            .Append(Number(36f, "0")).Append(" x ")
-            .Append(Number(24f, "0"))
+            .Append(Number(PhotoLens.SensorWidth, "0")).Append(" x ")
+            .Append(Number(PhotoLens.SensorHeight, "0"))
             .Append(" mm sensor)\r\n");
         // Off when no depth of field is rendered at all (the game's current view).
         text.Append("Aperture: ").Append(DepthOfField ? "f/" + Number(Lens.Aperture, "0.#") : "off")
