@@ -536,7 +536,7 @@ internal sealed class GamePorts : ICameraPort, ISubjectsPort, IInputPort, IWorld
 
     public bool IsSinglePlayer => SessionRole() == NetworkSession.Role.SinglePlayer;
 
-    bool AskaPhotoMod.Core.ISessionInfoPort.PhotoModeActive
+    bool ISessionInfoPort.PhotoModeActive
     {
         get => PhotoModeActive;
         set
@@ -624,7 +624,7 @@ internal sealed class GamePorts : ICameraPort, ISubjectsPort, IInputPort, IWorld
         set => Weather().TimeRunningEnabled = !value;
     }
 
-    private Cinemachine.CinemachineBrain Brain() =>
+    private CinemachineBrain Brain() =>
         Manager().brain ?? throw new InvalidOperationException("InputManager.brain is null");
 
     private UnityEngine.Camera GameCamera() =>

@@ -93,7 +93,7 @@ public class PhotoModTool : MonoBehaviour
                 StartCapture();
 
             if (Input.GetMouseButtonDown(0))
-                FocusAt((Vector2)Input.mousePosition);
+                FocusAt(Input.mousePosition);
 
             // Checked every frame so the cursor stays free while the panel shows.
             if (_session.PanelVisible && !_ports.CursorFree)
@@ -380,7 +380,7 @@ public class PhotoModTool : MonoBehaviour
                 yield break;
             }
 
-            if (CaptureStep(_session.PrepareCapture) == false)
+            if (!CaptureStep(_session.PrepareCapture))
                 yield break;
 
             for (var i = 0; i < CaptureSettleFrames; i++)

@@ -300,7 +300,7 @@ namespace AskaPhotoMod
             // The lambda captures this language's word. Refresh builds a new ValueText so a
             // language change shows.
             _apertureOff = new ValueText(_ => off);
-            _fog = new ValueText((Func<float, string>)FogText);
+            _fog = new ValueText(FogText);
             _focalLengthLabel.text = ModStrings.Get("label.focal_length");
             _apertureLabel.text = ModStrings.Get("label.aperture");
             _focusDistanceLabel.text = ModStrings.Get("label.focus_distance");
@@ -437,9 +437,6 @@ namespace AskaPhotoMod
         {
             EnsureStyles();
 
-            // IMGUI's point units: the panel is laid out for a height of 1080, so scaling the
-            // whole matrix by screenHeight / 1080 keeps it proportional and lets resizing the
-            // window resize the panel with it.
             float scale = Screen.height / DesignHeight;
             // IMGUI works in points: the panel is laid out for a height of 1080, so scaling the
             // whole matrix by screenHeight / 1080 keeps it proportional. On a 2560x1440 screen the
@@ -576,9 +573,7 @@ namespace AskaPhotoMod
                 session.SetFog(FogAt(fog));
             }
 
-            float seasonValueX = valueX;
-            float seasonWidth = barWidth;
-            DrawSeasonRows(session, top, 3, seasonValueX, seasonWidth, ref action);
+            DrawSeasonRows(session, top, 3, valueX, barWidth, ref action);
 
             if (Slider(top, 6f, _groundSnowLabel, _groundSnow, session.GroundSnow,
                 session.GroundSnow, 0f, 1f, out float snow))
@@ -586,9 +581,9 @@ namespace AskaPhotoMod
                 // Rounded to hundredths, as are weather strength, tint and lens effects.
                 session.SetGroundSnow(Mathf.Round(snow * 100f) / 100f);
             }
-            DrawWeatherRows(session, top, 7, valueX, seasonWidth, ref action);
+            DrawWeatherRows(session, top, 7, valueX, barWidth, ref action);
 
-            DrawSubjectRows(session, top, 9, valueX, seasonWidth);
+            DrawSubjectRows(session, top, 9, valueX, barWidth);
         }
 
         /// <summary>
@@ -648,7 +643,7 @@ namespace AskaPhotoMod
                 // with seasons, only ChosenWeather is set here.
                 int next = preset.HasValue ? (int)preset.Value + 1 : 0;
                 ChosenWeather = next < WeatherPresets.Length
-                    ? (WeatherPreset?)WeatherPresets[next]
+                    ? WeatherPresets[next]
                     : null;
                 action = PanelAction.WeatherPreset;
             }
@@ -716,7 +711,7 @@ namespace AskaPhotoMod
                 // changes when the module applies it.
                 ChosenSeason = season == Season.Autumn
                     ? null
-                    : (season.HasValue ? (Season?)(season.Value + 1) : Season.Winter);
+                    : (season.HasValue ? season.Value + 1 : Season.Winter);
                 action = PanelAction.SeasonPreset;
             }
 
@@ -728,7 +723,7 @@ namespace AskaPhotoMod
             {
                 // Turning the tint on restores the last value picked on the strip, which starts at
                 // 0; turning it off keeps that value in _tint.
-                session.SetFoliageTint(tint.HasValue ? (float?)null : _tint);
+                session.SetFoliageTint(tint.HasValue ? null : _tint);
             }
 
             // The strip picks the tint the session applies while its foliage tint is on.

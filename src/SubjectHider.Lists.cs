@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using AskaPhotoMod.Core;
-using Il2CppInterop.Runtime.InteropTypes;
 
 namespace AskaPhotoMod;
 
@@ -25,11 +24,11 @@ internal sealed partial class SubjectHider
             nint owner = 0;
             if (creatures && group.List < _spawners.Count && _spawners[group.List] != null)
             {
-                owner = ((Il2CppObjectBase)_spawners[group.List]).Pointer;
+                owner = _spawners[group.List].Pointer;
             }
             else if (!creatures && group.List == 0 && _population != null)
             {
-                owner = ((Il2CppObjectBase)_population).Pointer;
+                owner = _population.Pointer;
             }
 
             if (owner == 0 && (!creatures || group.List >= _spawners.Count))

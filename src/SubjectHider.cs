@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using AskaPhotoMod.Core;
 using AskaShared.Game;
-using Il2CppInterop.Runtime.InteropTypes;
 using Il2CppInterop.Runtime.InteropTypes.Arrays;
 using SSSGame;
 using UnityEngine;
@@ -165,7 +164,7 @@ internal sealed partial class SubjectHider
         for (int i = 0; i < group.Renderers.Count; i++)
         {
             Renderer renderer = group.Renderers[i];
-            _recorded.Remove(((Il2CppObjectBase)renderer).Pointer);
+            _recorded.Remove(renderer.Pointer);
             if (renderer == null)
             {
                 destroyed++;
@@ -197,7 +196,7 @@ internal sealed partial class SubjectHider
             _population = UnityEngine.Object.FindObjectOfType<PopulationManager>();
             if (_population != null)
             {
-                _villagersOffset = FieldOffset(((Il2CppObjectBase)_population).Pointer, "_villagers");
+                _villagersOffset = FieldOffset(_population.Pointer, "_villagers");
             }
         }
         else if (subject == Subject.Creatures)
@@ -211,7 +210,7 @@ internal sealed partial class SubjectHider
 
             if (_spawners.Count > 0)
             {
-                _activeCreaturesOffset = FieldOffset(((Il2CppObjectBase)_spawners[0]).Pointer, "_activeCreatures");
+                _activeCreaturesOffset = FieldOffset(_spawners[0].Pointer, "_activeCreatures");
             }
         }
     }
@@ -243,7 +242,7 @@ internal sealed partial class SubjectHider
     /// </summary>
     private static void AddMember(Group group, Component component)
     {
-        if (group.MemberPointers.Add(((Il2CppObjectBase)component).Pointer))
+        if (group.MemberPointers.Add(component.Pointer))
         {
             group.Members.Add(component);
         }
@@ -285,7 +284,7 @@ internal sealed partial class SubjectHider
     private void TurnOff(Group group, Component member)
     {
         member.GetComponentsInChildren<Renderer>(true, _found);
-        (int length, nint array) = ListContents(((Il2CppObjectBase)_found).Pointer);
+        (int length, nint array) = ListContents(_found.Pointer);
         for (int i = 0; i < length; i++)
         {
             nint pointer = Element(array, i);

@@ -169,7 +169,7 @@ public sealed class PhotoModeSession
         return firstThisVisit;
     }
 
-    public void MoveCamera(Core.CameraInput input, float deltaSeconds)
+    public void MoveCamera(CameraInput input, float deltaSeconds)
     {
         _flyCamera.Move(input, deltaSeconds, _camera);
         _camera.Pose = _flyCamera.Pose;
@@ -525,7 +525,7 @@ public sealed class PhotoModeSession
         string stamp = PhotoName(takenAt);
 
         // Only flagged when Steam was asked for. Sizes are compared as their integer multiples.
-        bool tooLargeForSteam = AddToSteam && (int)CaptureSize > (int)LargestForSteam;
+        bool tooLargeForSteam = AddToSteam && CaptureSize > LargestForSteam;
         var photo = new CapturedPhoto(stamp + ".png", stamp + ".txt", frame.Width, frame.Height, tooLargeForSteam);
 
         // Built here, before the task, so it reads the session as it stood at the grab. The task

@@ -98,7 +98,6 @@ namespace PhotoMOD
                 ScreenBase screenBase = ScreenManager.TopScreen;
                 if (screenBase is MissionScreen screen)
                 {
-                    Type type = screen.GetType();
                     FieldInfo fieldInfo = GetPrivateField(screen, "_missionState");
 
                     MissionState missionState = (MissionState)fieldInfo.GetValue(screen);
@@ -149,7 +148,6 @@ namespace PhotoMOD
                 ScreenBase screenBase = ScreenManager.TopScreen;
                 if (screenBase is MissionScreen screen)
                 {
-                    Type type = screen.GetType();
                     FieldInfo fieldInfo = GetPrivateField(screen, "_cameraSpecialTargetFOV");
 
                     // The first value seen is taken as the game's own field of view; zero means
@@ -189,7 +187,6 @@ namespace PhotoMOD
                 ScreenBase screenBase = ScreenManager.TopScreen;
                 if (screenBase is MissionScreen screen)
                 {
-                    Type type = screen.GetType();
                     FieldInfo fieldInfo = GetPrivateField(screen, "_cameraSpecialTargetFOV");
 
                     // Records the game's own field of view first, as ToggleFov does, so leaving restores it.
@@ -311,7 +308,6 @@ namespace PhotoMOD
                                     ScreenBase screenBase = ScreenManager.TopScreen;
                                     if (screenBase is MissionScreen screen)
                                     {
-                                        Type type = screen.GetType();
                                         fovField = GetPrivateField(screen, "_cameraSpecialTargetFOV");
                                     }
                                     else
@@ -347,8 +343,6 @@ namespace PhotoMOD
                             ScreenBase screenBase = ScreenManager.TopScreen;
                             if (screenBase is MissionScreen screen)
                             {
-                                Type type = screen.GetType();
-
                                 FieldInfo fieldInfo = GetPrivateField(screen, "_cameraSpeedMultiplier");
                                 // The same keys are tested again to pick the action; faster takes
                                 // precedence over slower and reset when several are pressed
