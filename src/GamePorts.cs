@@ -68,9 +68,9 @@ internal sealed class GamePorts : ICameraPort, ISubjectsPort, IInputPort, IWorld
     public Vector3? SurfaceAt(Vector2 viewportPoint)
     {
         var ray = GameCamera().ViewportPointToRay(new UnityEngine.Vector3(viewportPoint.X, viewportPoint.Y, 0));
-        var g = PickDistance(ray);
-        if (g is null) return null;
-        var p = ray.GetPoint(g.Value);
+        var distance = PickDistance(ray);
+        if (distance is null) return null;
+        var p = ray.GetPoint(distance.Value);
         return new Vector3(p.x, p.y, p.z);
     }
 

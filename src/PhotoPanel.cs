@@ -633,10 +633,10 @@ namespace AskaPhotoMod
             var preset = session.Weather;
             // (int)preset indexes _weatherPresets, which follows Enum.GetValues order.
             // WeatherPreset's values must therefore run 0 to n-1 without gaps.
-            var back = preset.HasValue ? _weatherPresets[(int)preset.Value] : _gameForecast;
+            var face = preset.HasValue ? _weatherPresets[(int)preset.Value] : _gameForecast;
             // Widened 60 points to the left, from x 196, to fit the longer preset names.
             float pickable = valueWidth + 60f;
-            if (GUI.Button(new Rect(valueX - 60f, y + 2f, pickable, RowHeight - 4f), back,
+            if (GUI.Button(new Rect(valueX - 60f, y + 2f, pickable, RowHeight - 4f), face,
                 preset.HasValue ? _selected : _button))
             {
                 // Cycles Game Forecast → first preset → … → last preset → Game Forecast (null). As
@@ -700,11 +700,11 @@ namespace AskaPhotoMod
             float y = RowTop(top, firstRow);
             GUI.Label(new Rect(Margin * 2f, y, LabelWidth, RowHeight), _seasonLabel, _label);
             var season = session.SeasonPreset;
-            var back = new Rect(valueX, y + 2f, valueWidth, RowHeight - 4f);
+            var button = new Rect(valueX, y + 2f, valueWidth, RowHeight - 4f);
             // (int)season indexes _seasons, which follows SeasonKeys. Season's values must run 0–3
             // as Winter, Spring, Summer, Autumn.
             var face = season.HasValue ? _seasons[(int)season.Value] : _off;
-            if (GUI.Button(back, face, season.HasValue ? _selected : _button))
+            if (GUI.Button(button, face, season.HasValue ? _selected : _button))
             {
                 // Cycles off → Winter → Spring → Summer → Autumn → off, with null meaning the
                 // game's own season. Only ChosenSeason is set here, and the session's season

@@ -108,10 +108,10 @@ internal sealed partial class SubjectHider
             listBudget = Discover((Subject)i, _groups[i], listBudget);
         }
 
-        int spawned = SubjectsPerFrame;
+        int rescanBudget = SubjectsPerFrame;
         foreach (Group group in _groups)
         {
-            while (group.Rescan >= 0 && spawned > 0)
+            while (group.Rescan >= 0 && rescanBudget > 0)
             {
                 if (group.Rescan >= group.Members.Count)
                 {
@@ -121,14 +121,14 @@ internal sealed partial class SubjectHider
 
                 Component member = group.Members[group.Rescan];
                 group.Rescan++;
-                spawned--;
+                rescanBudget--;
                 if (member != null)
                 {
                     TurnOff(group, member);
                 }
             }
 
-            if (spawned == 0)
+            if (rescanBudget == 0)
             {
                 return;
             }
@@ -140,11 +140,11 @@ internal sealed partial class SubjectHider
         group.Hidden = true;
         FindLists(subject);
 
-        foreach (Component find in Find(subject))
+        foreach (Component found in Find(subject))
         {
-            if (find != null && !IsDen(find))
+            if (found != null && !IsDen(found))
             {
-                AddMember(group, find);
+                AddMember(group, found);
             }
         }
 

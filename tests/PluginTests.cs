@@ -21,7 +21,7 @@ using Object = UnityEngine.Object;
 namespace PhotoMod.Tests;
 
 /// <summary>
-/// The plug-in's jobs (A1..A13), then the plumbing's rules, through Plugin.Load and PhotoModTool as the example
+/// The plug-in's jobs, then the plumbing's rules, through Plugin.Load and PhotoModTool as the example
 /// host joins them on the stand-in: the plug-in loads once per process in a temporary game folder; each test
 /// starts a new world with the local player, drives it with host script lines and reads the world, screen and log.
 /// </summary>
@@ -83,7 +83,7 @@ public sealed class PluginTests : IDisposable
     }
 
     [Fact]
-    public void A1_Load_WritesEveryConfigEntry_AttachesTheToolOnceOnSpawn_AndPatchesTheGame()
+    public void Load_WritesEveryConfigEntry_AttachesTheToolOnceOnSpawn_AndPatchesTheGame()
     {
         var entries = Host.Plugin().Config.Entries;
         var file = File.ReadAllText(Path.Combine(GameFolder, "BepInEx", "config", Plugin.PluginGuid + ".cfg"));
@@ -102,7 +102,7 @@ public sealed class PluginTests : IDisposable
     }
 
     [Fact]
-    public void A2_F3_EntersInFullPause_HudHidden_InputBlocked_CursorFree_PhysicalLens_PanelDrawn()
+    public void F3_EntersInFullPause_HudHidden_InputBlocked_CursorFree_PhysicalLens_PanelDrawn()
     {
         Enter();
         var input = Object.FindObjectOfType<InputManager>()!;
@@ -122,7 +122,7 @@ public sealed class PluginTests : IDisposable
     }
 
     [Fact]
-    public void A2_F3_IsRefusedInMultiplayerAndWhileTheGameSaves_ChangingNothing()
+    public void F3_IsRefusedInMultiplayerAndWhileTheGameSaves_ChangingNothing()
     {
         var before = World();
         Run("role Host; press F3; frame");
@@ -143,7 +143,7 @@ public sealed class PluginTests : IDisposable
     [InlineData("press Escape; frame")]
     [InlineData("Exit (F3)")]
     [InlineData("config Photo Mod Enabled false; frame")]
-    public void A3_Leave_RestoresEveryEntryValue(string leave)
+    public void Leave_ByKeyButtonOrConfig_RestoresEveryEntryValue(string leave)
     {
         var before = World();
         Run("press F3; frame; hold W; frame 3; release W");
@@ -156,7 +156,7 @@ public sealed class PluginTests : IDisposable
     }
 
     [Fact]
-    public void A4_FreeCamera_KeysWheelAim_FasterSlower_Reset_StopsBeforeTheWall_AndStaysInRange()
+    public void FreeCamera_KeysWheelAim_FasterSlower_Reset_StopsBeforeTheWall_AndStaysInRange()
     {
         Enter();
         // 10 m/s: six frames of forward, up and right from (0, 2, -6).
@@ -181,7 +181,7 @@ public sealed class PluginTests : IDisposable
     }
 
     [Fact]
-    public void A5_ClickFocus_OnTheGroundAndAVillagersBody_PanelClickIgnored_MissSaysSo()
+    public void ClickFocus_OnTheGroundAndAVillagersBody_PanelClickIgnored_MissSaysSo()
     {
         Enter();
         // A sixth of the height from the bottom: the ground, 2 m below, along the view axis.
@@ -209,7 +209,7 @@ public sealed class PluginTests : IDisposable
     }
 
     [Fact]
-    public void A6_Capture_BySpaceAndButton_PngAndSettings_EachSize_SameSecondIs_2_SteamUpTo2x()
+    public void Capture_BySpaceAndButton_PngAndSettings_EachSize_SameSecondIs_2_SteamUpTo2x()
     {
         Run("size 320 180");
         Enter();
@@ -255,7 +255,7 @@ public sealed class PluginTests : IDisposable
     }
 
     [Fact]
-    public void A7_HidePanel_ByHAndTheButton_StatusStillDrawn()
+    public void HidePanel_ByHAndTheButton_StatusStillDrawn()
     {
         Enter();
         Run("press H; frame");
@@ -269,7 +269,7 @@ public sealed class PluginTests : IDisposable
     }
 
     [Fact]
-    public void A8_PresetsTab_SetsThePresetLens_AndTheGameLensTurnsDepthOfFieldOff()
+    public void PresetsTab_SetsThePresetLens_AndTheGameLensTurnsDepthOfFieldOff()
     {
         Enter();
         Click(Button("85 mm   f/1.4   3 m"));
@@ -281,7 +281,7 @@ public sealed class PluginTests : IDisposable
     }
 
     [Fact]
-    public void A9_CameraTab_FocalLengthAndExposure_TiltShiftLocksTheAperture()
+    public void CameraTab_FocalLengthAndExposure_TiltShiftLocksTheAperture()
     {
         Enter();
         Tab("Camera");
@@ -303,7 +303,7 @@ public sealed class PluginTests : IDisposable
     }
 
     [Fact]
-    public void A10_SceneTab_FullPause_Time_Fog_SeasonCycle_Tint_Snow_WeatherCycleAndStrength()
+    public void SceneTab_FullPause_Time_Fog_SeasonCycle_Tint_Snow_WeatherCycleAndStrength()
     {
         Enter();
         Tab("Scene");
@@ -344,7 +344,7 @@ public sealed class PluginTests : IDisposable
     }
 
     [Fact]
-    public void A10_SceneTab_HidesPlayerVillagersCreatures_AndAVillagerArrivingWhileHidden_ShowsHud()
+    public void SceneTab_HidesPlayerVillagersCreatures_AndAVillagerArrivingWhileHidden_ShowsHud()
     {
         // The game runs ten times faster, so a villager arrives half a second after Full Pause is off.
         Time.timeScale = 10f;
@@ -365,7 +365,7 @@ public sealed class PluginTests : IDisposable
     }
 
     [Fact]
-    public void A11_EffectsTab_SetsEachEffect_AndLeavingGivesTheGamesOwnBack()
+    public void EffectsTab_SetsEachEffect_AndLeavingGivesTheGamesOwnBack()
     {
         Enter();
         Tab("Effects");
@@ -380,7 +380,7 @@ public sealed class PluginTests : IDisposable
     }
 
     [Fact]
-    public void A12_CompositionTab_SizeGridLevelCropAndRoll_WithTheGuidesDrawn()
+    public void CompositionTab_SizeGridLevelCropAndRoll_WithTheGuidesDrawn()
     {
         Enter();
         Tab("Composition");
@@ -412,7 +412,7 @@ public sealed class PluginTests : IDisposable
     }
 
     [Fact]
-    public void A13_WhileActive_SaveSkipped_TintHeld_DayChangeHeld_CameraNotTurnedByTheGame()
+    public void WhileActive_SaveSkipped_TintHeld_DayChangeHeld_CameraNotTurnedByTheGame()
     {
         Enter();
         Run("save; frame 4");

@@ -50,7 +50,7 @@ public sealed class SubModuleTests : IDisposable
     const string Defaults = "press F10;tick;press Q;tick;press F11;tick;press NumpadPlus;tick;press Numpad7;tick;press Numpad3;tick;press Numpad1;tick;state";
 
     [Fact]
-    public void B1_ConfigRead_TakesKeysAndOptionsByItsLineRules()
+    public void ConfigRead_TakesKeysAndOptionsByItsLineRules()
     {
         // Ignored: a non-number, a comment, a line with two '=', an empty value; a later line wins.
         var s = Run(Start("freeKey=67\npauseKey=abc\n#pauseKey=66\ndefaultPauseOnPhotoMode=1\ntoggleUIKey=66=1\ncustomFOV=100\ncustomFOV=90\ncustomFOV=\n"),
@@ -60,7 +60,7 @@ public sealed class SubModuleTests : IDisposable
     }
 
     [Fact]
-    public void B1_ConfigRead_OverflowKeepsTheRestAtDefaults_NoFileKeepsEveryDefault()
+    public void ConfigRead_OverflowKeepsTheRestAtDefaults_NoFileKeepsEveryDefault()
     {
         var s = Run(Start("freeKey=67\npauseKey=99999999999\ndefaultPauseOnPhotoMode=1\n"), "press 67;tick;state");
         Assert.Equal("True False", Pick(s[0], "ghost paused"));
@@ -74,7 +74,7 @@ public sealed class SubModuleTests : IDisposable
     [Theory]
     [InlineData("", "False False 0")]
     [InlineData("defaultPauseOnPhotoMode=1\nDisableUIOnPhoto=1", "True True 1")]
-    public void B2_FreeCamera_OnAsConfigured_OffRestoresWhatPhotoModeChanged(string config, string onEntry)
+    public void FreeCamera_OnAsConfigured_OffRestoresWhatPhotoModeChanged(string config, string onEntry)
     {
         var s = Run(Start(config), "tick;state;press F10;tick;state;press NumpadPlus;tick;press Q;tick;press F10;tick;state");
         Assert.Equal("False player", Pick(s[0], "ghost agent"));
@@ -85,14 +85,14 @@ public sealed class SubModuleTests : IDisposable
     [Theory]
     [InlineData("", "False True False")]
     [InlineData("pauseOutOfPhoto=1", "True False True")]
-    public void B3_Pause_InPhotoModeOrOutOfItAsConfigured(string config, string paused)
+    public void Pause_InPhotoModeOrOutOfItAsConfigured(string config, string paused)
     {
         var s = Run(Start(config), "press Q;tick;state;press F10;tick;press Q;tick;state;press Q;tick;state");
         Assert.Equal(paused, string.Join(" ", s.Select(line => Pick(line, "paused"))));
     }
 
     [Fact]
-    public void B4_UiToggle_HidesBannersAndRestoresTheirOpacity_TheMapShowsItAgain()
+    public void UiToggle_HidesBannersAndRestoresTheirOpacity_TheMapShowsItAgain()
     {
         Assert.Equal("True 1", Pick(Run(Start(""), "press F11;tick;state")[0], "ui banners"));
 
@@ -105,21 +105,21 @@ public sealed class SubModuleTests : IDisposable
     }
 
     [Fact]
-    public void B4_UiToggle_OnTheMapWhenConfigured()
+    public void UiToggle_OnTheMapWhenConfigured()
     {
         var s = Run(Start("DisableUIOnMap=1"), "press F10;tick;map;tick;state;press F11;tick;state;press F11;tick;state");
         Assert.Equal("False 0|True 1|False 0", string.Join("|", s.Select(line => Pick(line, "ui banners"))));
     }
 
     [Fact]
-    public void B5_Banners_ToggleWithTheirKey()
+    public void Banners_ToggleWithTheirKey()
     {
         var s = Run(Start("toggleBannersKey=67"), "press 67;tick;state;press 67;tick;state");
         Assert.Equal("0 1", string.Join(" ", s.Select(line => Pick(line, "banners"))));
     }
 
     [Fact]
-    public void B6_FieldOfView_ToggleIncreaseDecrease()
+    public void FieldOfView_ToggleIncreaseDecrease()
     {
         var s = Run(Start(Shipped),
             "press 76;tick;state;press F10;tick;press 76;tick;state;press 76;tick;state;" +
@@ -131,7 +131,7 @@ public sealed class SubModuleTests : IDisposable
     }
 
     [Fact]
-    public void B7_CameraSpeed_FasterSlowerReset()
+    public void CameraSpeed_FasterSlowerReset()
     {
         var s = Run(Start(Shipped),
             "press Numpad7;tick;state;press F10;tick;press Numpad7;tick;state;press Numpad8;tick;press Numpad8;tick;state;press Numpad9;tick;state");
@@ -139,7 +139,7 @@ public sealed class SubModuleTests : IDisposable
     }
 
     [Fact]
-    public void B8_SlowMotion_ToggleFasterSlower()
+    public void SlowMotion_ToggleFasterSlower()
     {
         var s = Run(Start(Shipped),
             "press Numpad3;tick;state;press F10;tick;press Numpad1;tick;state;press Numpad3;tick;press Numpad1;tick;state;" +
@@ -148,7 +148,7 @@ public sealed class SubModuleTests : IDisposable
     }
 
     [Fact]
-    public void B9_TopScreenNotAMissionScreen_ShowsErrors()
+    public void TopScreenNotAMissionScreen_ShowsErrors()
     {
         var s = Run(Start(Shipped),
             "map;tick;mission;press F10;tick;state;map;tick;mission;press Q;tick;map;tick;mission;press NumpadPlus;tick");
