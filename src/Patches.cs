@@ -41,7 +41,7 @@ internal static class SeasonTint
     /// </summary>
     internal static float? Override;
 
-    private static int _seasonalChange = -1;
+    private static int _seasonalChangeId = -1;
 
     /// <summary>Writes the override after the game's update.</summary>
     [HarmonyPostfix]
@@ -52,13 +52,13 @@ internal static class SeasonTint
             return;
         }
 
-        if (_seasonalChange < 0)
+        if (_seasonalChangeId < 0)
         {
             // Caching the id is one interop call that every frame would pay again.
-            _seasonalChange = UnityEngine.Shader.PropertyToID("_Global_SeasonalChange");
+            _seasonalChangeId = UnityEngine.Shader.PropertyToID("_Global_SeasonalChange");
         }
 
-        UnityEngine.Shader.SetGlobalFloat(_seasonalChange, change);
+        UnityEngine.Shader.SetGlobalFloat(_seasonalChangeId, change);
     }
 }
 

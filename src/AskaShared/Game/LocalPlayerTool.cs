@@ -108,7 +108,7 @@ public static class LocalPlayerTool {
         // Passing false keeps local coordinates, so localPosition is relative to the character.
         child.transform.SetParent(transform, false);
         child.transform.localPosition = registration.LocalPosition;
-        foreach (var type in registration.Components) child.AddComponent(Il2CppInterop.Runtime.Il2CppType.From(type));
+        foreach (var type in registration.Components) child.AddComponent(Il2CppType.From(type));
 
         registration.Log.LogInfo($"{registration.ObjectName} attached to local player '{character.gameObject.name}'.");
     }
