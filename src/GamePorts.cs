@@ -443,7 +443,12 @@ internal sealed class GamePorts : ICameraPort, ISubjectsPort, IInputPort, IWorld
         {
             var ws = Weather();
             // As with snow, a value set while weather is forced goes into the storm baseline.
-            if (_forcedWeather is not null) { ws.debugWetnessBeforeStorm = value; ws.ForceRefresh(); return; }
+            if (_forcedWeather is not null)
+            {
+                ws.debugWetnessBeforeStorm = value;
+                ws.ForceRefresh();
+                return;
+            }
             ws.Wetness = value;
             MustUpdateWeather(ws);
         }

@@ -157,14 +157,14 @@ namespace AskaPhotoMod
         private readonly GUIContent[] _effectLabels = new GUIContent[LensEffects.All.Length];
         private readonly ValueText[] _effectValues = new ValueText[LensEffects.All.Length];
 
+        /// <summary>The most fog the slider sets, as a multiple of the game's own.</summary>
+        private const float MaxFog = 16f;
+
         /// <summary>
         /// The volumetric-fog slider's span past the game's 0–1: the slider's second half
         /// doubles the fog step by step up to 16x (<see cref="FogDoublings"/> of log2 16).
         /// </summary>
         private static readonly float FogDoublings = Mathf.Log(MaxFog, 2f);
-
-        /// <summary>The most fog the slider sets, as a multiple of the game's own.</summary>
-        private const float MaxFog = 16f;
 
         private readonly GUIContent[] _tabs = new GUIContent[TabKeys.Length];
         private static readonly CaptureSize[] Sizes =
